@@ -1,0 +1,101 @@
+using UnityEngine;
+using Unity.VisualScripting;
+
+public class AnimScriptCollection : MonoBehaviour
+{
+    public SerializableDictionary<Object> dumbShitHere;
+
+    public void BlowUpLikeSigma() {
+        Destroy(gameObject);
+    }
+
+    public void LoadScene(int sceneId) {
+        UnityEngine.SceneManagement.SceneManager.LoadScene(sceneId);
+    }
+
+    /// <summary>
+    /// Every helper here finds the MusicSoundSync in the scene and looks clips up by key in
+    /// dumbShitHere, so a missing key throws KeyNotFoundException.
+    /// </summary>
+    public void PlaySound(string soundName) {
+        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).PlaySound(dumbShitHere.ToDictionary()[soundName] as AudioClip);
+    }
+
+    /// <summary>
+    /// Loop is set before the clip and Play so the clip starts already looping.
+    /// </summary>
+    public void LoopSound(string soundName) {
+        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).soundobject.loop = true;
+        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).soundobject.clip = (dumbShitHere.ToDictionary()[soundName] as AudioClip);
+        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).soundobject.Play();
+    }
+
+    /// <summary>
+    /// Clears the clip as well as stopping, so a later Play on this source plays nothing until a
+    /// new clip is set.
+    /// </summary>
+    public void StopLoopSound() {
+        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).soundobject.loop = false;
+        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).soundobject.clip = null;
+        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).soundobject.Stop();
+    }
+
+    public void StopSound() {
+        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).StopSound();
+    }
+    
+    public void MuteSound() {
+        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).MuteSound(true);
+    }
+
+    public void UnMuteSound() {
+        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).MuteSound(false);
+    }
+
+    public void SetCanvasToCamera() {
+        (FindAnyObjectByType(typeof(TitleScreenUI)) as TitleScreenUI).SetCanvasToCamera();
+    }
+
+    public void PlayMusic() {
+        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).PlayMusic();
+    }
+    
+    /// <summary>
+    /// Only swaps the music clip; it does not start playback, so PlayMusic must follow.
+    /// </summary>
+    public void SetMusic(string musicName) {
+        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).musicobject.clip = (dumbShitHere.ToDictionary()[musicName] as AudioClip);
+    }
+
+    public void LoopMusic(string musicName) {
+        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).musicobject.loop = true;
+        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).musicobject.clip = (dumbShitHere.ToDictionary()[musicName] as AudioClip);
+        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).musicobject.Play();
+    }
+
+    public void StopLoopMusic() {
+        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).musicobject.loop = false;
+        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).musicobject.clip = null;
+        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).musicobject.Stop();
+    }
+
+    public void MuteMusic() {
+        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).MuteMusic(true);
+    }
+
+    public void UnMuteMusic() {
+        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).MuteMusic(false);
+    }
+
+    public void StopMusic() {
+        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).StopMusic();
+    }
+
+    /// <summary>
+    /// The key names an entry in dumbShitHere whose value must be a GameObject or Component that
+    /// carries an Animator.
+    /// </summary>
+    public void StartAnimation(string animator) {
+        dumbShitHere.ToDictionary()[animator].GetComponent<Animator>().enabled = true;
+    }
+}

@@ -1,0 +1,26 @@
+using UnityEngine;
+using System.Collections;
+
+public class SpeedBoostBuff : BuffObject
+{
+    public float speedMultiplier = 2f;
+
+    protected override void ApplyBuff(GameObject player)
+    {
+        PlayerMovement playerMovement = player.GetComponent<PlayerMovement>();
+        if (playerMovement != null)
+        {
+            StartCoroutine(ApplySpeedBoost(playerMovement));
+        }
+    }
+
+    IEnumerator ApplySpeedBoost(PlayerMovement playerMovement)
+    {
+        // The speed is captured when the boost starts and restored after duration, so overlapping
+        // boosts restore to the speed seen when each began.
+        float originalSpeed = playerMovement.moveSpeed;
+        playerMovement.moveSpeed *= speedMultiplier;
+        yield return new WaitForSeconds(duration);
+        playerMovement.moveSpeed = originalSpeed;
+    }
+}

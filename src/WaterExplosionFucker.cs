@@ -1,0 +1,33 @@
+using UnityEngine;
+
+[RequireComponent(typeof(BoxCollider))]
+public class WaterExplosionFucker : MonoBehaviour
+{
+    public GameObject actualWaterExplosion;
+    public AudioClip splash;
+    public float damage = 1f;
+    public float lifetime = 0.1f;
+
+    void Start()
+    {
+        Instantiate(actualWaterExplosion, transform.position, Quaternion.identity);
+
+        if (splash != null)
+        {
+            (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync)?.PlaySound(splash);
+        }
+        
+        var boxCollider = GetComponent<BoxCollider>();
+        // A trigger deals damage without physically pushing anything.
+        boxCollider.isTrigger = true;
+        Destroy(gameObject, lifetime);
+    }
+
+    void OnTriggerEnter(Collider other)
+    {
+        if (other.TryGetComponent<ICanBeDamaged>(out var obj))
+        {
+            obj.Damage(damage);
+        }
+    }
+}
