@@ -92,7 +92,7 @@ public class PauseMenuUI : MonoBehaviour
     void Update()
     {
         // Escape is ignored while the player is inactive.
-        if (player != null && Input.GetKeyDown(KeyCode.Escape) && player.status != PlayerMovement.MovementType.Inactive)
+        if (player != null && Input.GetKeyDown(KeyCode.Escape) && player.status != PlayerMovement.PlayerStatus.FUCKOFF)
         {
             BetterCallPause();
         }
