@@ -14,10 +14,10 @@ public class InvincibilityBuff : BuffObject
 
     IEnumerator ApplyInvincibility(ICanBeDamaged healthSystem)
     {
-        // Only works when the ICanBeDamaged component is a PlayerMovement; the coroutine runs on
-        // the player so it outlives this pickup.
+        // Only works when the ICanBeDamaged component is a PlayerMovement; the player's own
+        // invincibility runs on the player for the buff's duration, so it outlives this pickup.
         PlayerMovement playerMovement = healthSystem as PlayerMovement;
-        playerMovement.StartCoroutine(ApplyInvincibility(playerMovement));
+        playerMovement.StartCoroutine(playerMovement.InvincibilityRoutine(duration));
         yield break;
     }
 }

@@ -6,7 +6,7 @@ using System.Collections;
 /// a shared cooldown.
 /// </summary>
 [RequireComponent(typeof(BoxCollider))]
-public class JetskiEnemy : HealthBarController, IPointerOwner, ICanBeDamaged
+public class JetskiEnemy : HealthBarController, IPointerOwner, ICanBeDamaged, IEnemyAttack
 {
     public GameObject markerPrefab;
     public float moveSpeed = 10f;
@@ -20,6 +20,7 @@ public class JetskiEnemy : HealthBarController, IPointerOwner, ICanBeDamaged
     private Vector3 targetPosition;
     private Bounds arenaBounds;
     private float lastDamageTime;
+    private float damageMultiplier = 1f;
 
     private float _hp = 5f;
     public bool _canBeDamaged = true;
@@ -137,7 +138,7 @@ public class JetskiEnemy : HealthBarController, IPointerOwner, ICanBeDamaged
 
         if (other.TryGetComponent<ICanBeDamaged>(out var damageable))
         {
-            damageable.Damage(damagePerHit);
+            damageable.Damage(damagePerHit * damageMultiplier);
             lastDamageTime = Time.time;
         }
     }
@@ -149,6 +150,11 @@ public class JetskiEnemy : HealthBarController, IPointerOwner, ICanBeDamaged
             yield return new WaitForSeconds(markerUpdateInterval);
             UpdateMarkerPosition();
         }
+    }
+
+    public void SetDamageMultiplier(float multiplier)
+    {
+        damageMultiplier = multiplier;
     }
 
     public Vector3 GetTargetPosition(PointerMovement caller)

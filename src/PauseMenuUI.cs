@@ -23,13 +23,12 @@ public class PauseMenuUI : MonoBehaviour
     {
         if(MusicVolumeSlider != null)
         {
-            // With no saved value GetFloat returns 0, so sliders start at zero volume on first
-            // run.
-            MusicVolumeSlider.value = PlayerPrefs.GetFloat("mus_volume");
+            // With no saved value the sliders show full volume, as the sound plays on a first run.
+            MusicVolumeSlider.value = PlayerPrefs.GetFloat("mus_volume", 1f);
         }
         if (SoundVolumeSlider != null)
         {
-            SoundVolumeSlider.value = PlayerPrefs.GetFloat("sfx_volume");
+            SoundVolumeSlider.value = PlayerPrefs.GetFloat("sfx_volume", 1f);
         }
 
     }

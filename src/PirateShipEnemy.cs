@@ -5,7 +5,7 @@ using System.Collections;
 /// Every attackInterval seconds it shows a marker that tracks the player for aimDuration, then
 /// fires a shell at the last tracked spot.
 /// </summary>
-public class PirateShipEnemy : HealthBarController, ICanBeDamaged, IPointerOwner
+public class PirateShipEnemy : HealthBarController, ICanBeDamaged, IPointerOwner, IEnemyAttack
 {
     public GameObject bulletPrefab;
     public GameObject markerPrefab;
@@ -18,6 +18,7 @@ public class PirateShipEnemy : HealthBarController, ICanBeDamaged, IPointerOwner
     private PointerMovement marker;
     private Vector3 targetPosition;
     private bool isAiming = false;
+    private float damageMultiplier = 1f;
 
     // ICanBeDamaged implementation
     public float _hp = 15f;
@@ -118,8 +119,8 @@ public class PirateShipEnemy : HealthBarController, ICanBeDamaged, IPointerOwner
             var bullet = bulletObj.GetComponent<Bullet>();
             if (bullet != null)
             {
-                // Shell damage is fixed at 1 here regardless of the bullet prefab's setting.
-                bullet.damage = 1f;
+                // Shell damage is 1 times the wave's multiplier, whatever the bullet prefab's setting.
+                bullet.damage = 1f * damageMultiplier;
                 bullet.EnableHitbox();
                 // Speed is set after Initialize; both happen before the bullet's first Update, so
                 // the new speed applies from the start.
@@ -136,6 +137,11 @@ public class PirateShipEnemy : HealthBarController, ICanBeDamaged, IPointerOwner
         }
     }
     
+    public void SetDamageMultiplier(float multiplier)
+    {
+        damageMultiplier = multiplier;
+    }
+
     public Vector3 GetTargetPosition(PointerMovement caller)
     {
         return targetPosition;

@@ -211,7 +211,7 @@ public class PlayerMovement : HealthBarController, ICanBeDamaged
     /// <summary>
     /// A negative time, the default, uses invincibilityDuration, and 0 ends at once.
     /// </summary>
-    private IEnumerator InvincibilityRoutine(float time = -1)
+    public IEnumerator InvincibilityRoutine(float time = -1)
     {
         _canBeDamaged = false;
         float endTime = Time.time + (time >= 0 ? time : invincibilityDuration);

@@ -32,9 +32,9 @@ public class ProfileSettingsManager : MonoBehaviour
     {
         if (effects.TryGetValue(effectName, out var effect))
         {
-            // Only public instance properties are searched. T must match the parameter's value
-            // type, for example float for a float parameter.
-            var propertyInfo = effect.GetType().GetProperty(propertyName, BindingFlags.Public | BindingFlags.Instance);
+            // Only public instance fields are searched, as effects hold their parameters. T must
+            // match the parameter's value type, for example float for a float parameter.
+            var propertyInfo = effect.GetType().GetField(propertyName, BindingFlags.Public | BindingFlags.Instance);
             if (propertyInfo != null)
             {
                 var parameter = propertyInfo.GetValue(effect) as VolumeParameter<T>;
@@ -67,7 +67,7 @@ public class ProfileSettingsManager : MonoBehaviour
     {
         if (effects.TryGetValue(effectName, out var effect))
         {
-            var propertyInfo = effect.GetType().GetProperty(propertyName, BindingFlags.Public | BindingFlags.Instance);
+            var propertyInfo = effect.GetType().GetField(propertyName, BindingFlags.Public | BindingFlags.Instance);
             if (propertyInfo != null)
             {
                 var parameter = propertyInfo.GetValue(effect) as VolumeParameter<T>;

@@ -5,7 +5,7 @@ using System.Collections;
 /// Drifts left, stops near the player, and explodes after staying still for maxStationaryTime or
 /// when its hp runs out.
 /// </summary>
-public class PufferfishEnemy : HealthBarController, ICanBeDamaged
+public class PufferfishEnemy : HealthBarController, ICanBeDamaged, IEnemyAttack
 {
     public float moveSpeed = 2f;
     public float explosionRadius = 3f;
@@ -24,6 +24,7 @@ public class PufferfishEnemy : HealthBarController, ICanBeDamaged
     private Rigidbody rb;
     private Vector3 lastPosition;
     private float stationaryTime = 0f;
+    private float damageMultiplier = 1f;
     [SerializeField] private AudioClip blowup;
 
     public float hp
@@ -146,12 +147,17 @@ public class PufferfishEnemy : HealthBarController, ICanBeDamaged
             // start their own explosions.
             if (damageable != null && hitCollider.gameObject != gameObject)
             {
-                damageable.Damage(explosionDamage);
+                damageable.Damage(explosionDamage * damageMultiplier);
             }
         }
 
         OnDeath?.Invoke();
         Destroy(gameObject);
+    }
+
+    public void SetDamageMultiplier(float multiplier)
+    {
+        damageMultiplier = multiplier;
     }
 
     public void Damage(float damage)

@@ -6,7 +6,7 @@ using UnityEngine;
 /// Boss that moves several markers around the arena and fires one shell per marker, each rising
 /// then falling on its marker.
 /// </summary>
-public class RaggedWhale : HealthBarController, ICanBeDamaged, IPointerOwner
+public class RaggedWhale : HealthBarController, ICanBeDamaged, IPointerOwner, IEnemyAttack
 {
     private float _hp = 20f;
     public bool _canBeDamaged = true;
@@ -23,6 +23,7 @@ public class RaggedWhale : HealthBarController, ICanBeDamaged, IPointerOwner
     private readonly List<Vector3> bulletTopPositions = new List<Vector3>();
     private readonly Dictionary<PointerMovement, Vector3> markerTargets = new Dictionary<PointerMovement, Vector3>();
     private Transform parentTransform;
+    private float damageMultiplier = 1f;
 
     // Arena boundaries
     private Bounds arenaBounds;
@@ -228,7 +229,7 @@ public class RaggedWhale : HealthBarController, ICanBeDamaged, IPointerOwner
 
             if (bulletComponent != null)
             {
-                bulletComponent.damage = 1;
+                bulletComponent.damage = 1 * damageMultiplier;
                 bulletComponent.EnableHitbox();
                 bulletComponent.Initialize(direction, targetPosition);
                 bulletComponent.speed *= 1.5f;
@@ -251,6 +252,11 @@ public class RaggedWhale : HealthBarController, ICanBeDamaged, IPointerOwner
             return targetPosition;
         }
         return Vector3.zero;
+    }
+
+    public void SetDamageMultiplier(float multiplier)
+    {
+        damageMultiplier = multiplier;
     }
 
     public void Damage(float damage)

@@ -10,7 +10,8 @@ public class SpeedBoostBuff : BuffObject
         PlayerMovement playerMovement = player.GetComponent<PlayerMovement>();
         if (playerMovement != null)
         {
-            StartCoroutine(ApplySpeedBoost(playerMovement));
+            // Runs on the player, since the pickup is destroyed once it is picked up.
+            playerMovement.StartCoroutine(ApplySpeedBoost(playerMovement));
         }
     }
 

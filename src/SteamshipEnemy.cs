@@ -6,7 +6,7 @@ using UnityEngine;
 /// Boss that alternates cannons: a harmless shell rises from one cannon, then a damaging shell
 /// falls from above the boss onto where the player stood when the attack began.
 /// </summary>
-public class SteamshipEnemy : HealthBarController, ICanBeDamaged, IPointerOwner
+public class SteamshipEnemy : HealthBarController, ICanBeDamaged, IPointerOwner, IEnemyAttack
 {
     public float _hp = 10f;
     public bool _canBeDamaged = true;
@@ -28,6 +28,7 @@ public class SteamshipEnemy : HealthBarController, ICanBeDamaged, IPointerOwner
     private List<GameObject> markers = new List<GameObject>();
     private Vector3 lastPlayerPosition;
     private GameObject playerMarker;
+    private float damageMultiplier = 1f;
 
     public float hp
     {
@@ -176,7 +177,7 @@ public class SteamshipEnemy : HealthBarController, ICanBeDamaged, IPointerOwner
 
         if (bulletComponent != null)
         {
-            bulletComponent.damage = 1;
+            bulletComponent.damage = 1 * damageMultiplier;
             bulletComponent.EnableHitbox();
             bulletComponent.Initialize(direction, lastPlayerPosition);
             // Speed is multiplied after Initialize, so the falling shell ends up 1.5 times the
@@ -194,6 +195,11 @@ public class SteamshipEnemy : HealthBarController, ICanBeDamaged, IPointerOwner
     {
         // Markers here are placed directly, so no PointerMovement target is ever supplied.
         return Vector3.zero;
+    }
+
+    public void SetDamageMultiplier(float multiplier)
+    {
+        damageMultiplier = multiplier;
     }
 
     public void Damage(float damage)
