@@ -210,7 +210,7 @@ public static class Scenes
         maxEnemiesAtOnce = 3
     };
 
-    static SerializableDictionary<Object> Dictionary(params (string key, Object value)[] entries)
+    internal static SerializableDictionary<Object> Dictionary(params (string key, Object value)[] entries)
     {
         var dictionary = new SerializableDictionary<Object>();
         var pairs = (List<SerializableDictionary<Object>.SerializableKeyValuePair>)dictionary.GetType()

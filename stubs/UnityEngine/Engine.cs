@@ -295,7 +295,7 @@ namespace UnityEngine
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
                 {
-                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsInitOnly && !f.IsNotSerialized)
+                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute)))
                     {
                         f.SetValue(target, CopyValue(f.GetValue(source), map));
                     }
@@ -331,7 +331,7 @@ namespace UnityEngine
                     return newList;
             }
             Type type = value.GetType();
-            if (!type.IsSerializable || type.Assembly == typeof(object).Assembly || value is Delegate)
+            if (!type.IsDefined(typeof(SerializableAttribute), false) || type.Assembly == typeof(object).Assembly || value is Delegate)
             {
                 return value;
             }
