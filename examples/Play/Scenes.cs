@@ -23,29 +23,29 @@ public static class Scenes
         AudioClip splash = new AudioClip("splash"), blowup = new AudioClip("blowup"), test = new AudioClip("test");
 
         // Prefab assets
-        GameObject effect = Prefab("WaterExplosionEffect");
+        GameObject effect = Engine.Prefab("WaterExplosionEffect");
         effect.AddComponent<SpriteRenderer>();
         effect.AddComponent<AnimScriptCollection>();
         effect.AddComponent<Animator>().AddEvent(0.5f, "BlowUpLikeSigma");
 
-        GameObject hitbox = Prefab("WaterExplosion");
+        GameObject hitbox = Engine.Prefab("WaterExplosion");
         var explosion = hitbox.AddComponent<WaterExplosionFucker>();
         explosion.actualWaterExplosion = effect;
         explosion.splash = splash;
         hitbox.GetComponent<BoxCollider>().isTrigger = true;
 
-        GameObject bullet = Prefab("Bullet");
+        GameObject bullet = Engine.Prefab("Bullet");
         bullet.AddComponent<SpriteRenderer>();
         bullet.AddComponent<Bullet>().hitboxPrefab = hitbox;
 
-        GameObject pointer = Prefab("Pointer");
+        GameObject pointer = Engine.Prefab("Pointer");
         pointer.AddComponent<SpriteRenderer>();
         pointer.AddComponent<PointerMovement>().arenaLayer = 1 << ArenaLayer;
 
-        GameObject healthBar = Prefab("HealthBar");
+        GameObject healthBar = Engine.Prefab("HealthBar");
         Child("Fill", healthBar).AddComponent<Image>().color = Color.green;
 
-        GameObject pause = Prefab("PauseMenu");
+        GameObject pause = Engine.Prefab("PauseMenu");
         var menu = pause.AddComponent<PauseMenuUI>();
         menu.menu = Child("Menu", pause);
         menu.PauseScreen = Child("PauseScreen", menu.menu);
@@ -79,7 +79,7 @@ public static class Scenes
 
         var buffs = new List<BuffObject> { Buff<HPRestorationBuff>("HPRestoration"), Buff<SpeedBoostBuff>("SpeedBoost"), Buff<InvincibilityBuff>("Invincibility") };
 
-        GameObject bubbles = Prefab("BubbleGroup");
+        GameObject bubbles = Engine.Prefab("BubbleGroup");
         for (int i = 0; i < 3; i++)
         {
             GameObject bubble = Child("Bubble" + i, bubbles, new Vector3(i * 0.5f, 0, 0));
@@ -166,8 +166,6 @@ public static class Scenes
         });
     }
 
-    static GameObject Prefab(string name) => Engine.Prefab(name);
-
     static GameObject Child(string name, GameObject parent, Vector3 localPosition = default)
     {
         var go = new GameObject(name);
@@ -182,7 +180,7 @@ public static class Scenes
 
     static T Enemy<T>(string name, GameObject healthBar) where T : HealthBarController
     {
-        GameObject go = Prefab(name);
+        GameObject go = Engine.Prefab(name);
         go.layer = EnemyLayer;
         go.AddComponent<SpriteRenderer>();
         var box = go.AddComponent<BoxCollider>();
@@ -195,7 +193,7 @@ public static class Scenes
 
     static BuffObject Buff<T>(string name) where T : BuffObject
     {
-        GameObject go = Prefab(name);
+        GameObject go = Engine.Prefab(name);
         go.AddComponent<SpriteRenderer>();
         var box = go.AddComponent<BoxCollider>();
         box.size = SpawnedBox;

@@ -385,7 +385,7 @@ namespace UnityEngine
         internal static string SceneName(int index) => index >= 0 && index < scenes.Count ? scenes[index].name : "";
 
         internal static int SceneIndex(string nameOrPath) =>
-            scenes.FindIndex(s => s.name == nameOrPath || ScenePath(scenes.IndexOf(s)) == nameOrPath);
+            scenes.FindIndex(s => s.name == nameOrPath || $"Assets/Scenes/{s.name}.unity" == nameOrPath);
 
         internal static string ScenePath(int index) => SceneName(index) == "" ? "" : $"Assets/Scenes/{SceneName(index)}.unity";
 
