@@ -106,18 +106,19 @@ public class EnemyTests : GameTest
     }
 
     [Fact]
-    public void PufferfishDriftsLeftThenExplodesOnceWhenBlockedOrAtZeroHp()
+    public void PufferfishDriftsLeftStopsAtTheArenaEdgeThenExplodesOnceAndItsWaveGoesOn()
     {
-        Arena(w => Only(w, "Pufferfish", 1, new Vector3(8, 0, 8)));
+        Arena(w => Only(w, "Pufferfish", 1, new Vector3(-6, 0, 8)));
         var puffer = Find<PufferfishEnemy>();
-        Run(1f);
-        Assert.InRange(puffer.transform.position.x, 5.5f, 6.5f);
+        // Within its explosion radius, off its path.
+        player.transform.position = new Vector3(-8, 0, 6);
+        Run(2.5f);
+        Assert.InRange(puffer.transform.position.x, -9.6f, -9.4f);
         Assert.Equal(0f, puffer.transform.position.y, 4);
         Assert.Equal(8f, puffer.transform.position.z, 3);
+        Assert.NotEqual(Color.red, puffer.GetComponent<SpriteRenderer>().color);
 
-        // Blocked by the player just ahead of it.
-        player.transform.position = puffer.transform.position + new Vector3(-1f, 0, 0);
-        Run(3.1f);
+        Run(2.5f);
         Assert.Equal(Color.red, puffer.GetComponent<SpriteRenderer>().color);
         // Damage that reaches it while exploding does not start a second explosion.
         puffer.Damage(5);
@@ -125,6 +126,7 @@ public class EnemyTests : GameTest
         Assert.Equal(10f - puffer.explosionDamage, player.hp);
         Assert.Equal(0, wm.GetEnemiesRemaining());
         Assert.Contains("[Sound] play once blowup", log.ToString());
+        RunUntil(() => Find<RaggedWhale>() != null, 2.5f);
     }
 
     [Fact]

@@ -118,6 +118,10 @@ public static class Scenes
             floor.center = new Vector3(0, 0, -0.1f);
             floor.isTrigger = true;
             arena.AddComponent<TriggerArenaThing>().targetLayer = (1 << PlayerLayer) | (1 << EnemyLayer);
+            // The solid left edge that a pufferfish runs into; on the default layer, so the pointer and the arena
+            // ignore it.
+            var edge = Child("LeftEdge", waves, new Vector3(-10.5f, 0, 0)).AddComponent<BoxCollider>();
+            edge.size = new Vector3(1f, 1f, 20f);
 
             var player = Child("Player", arena);
             player.tag = "Player";
