@@ -179,6 +179,8 @@ public class JetskiEnemy : HealthBarController, IPointerOwner, ICanBeDamaged, IE
 
     public void Damage(float damage)
     {
+        // Once dead it takes no more hits, so Die and OnDeath run once.
+        if (hp <= 0) return;
         hp -= damage;
         UpdateHealthBar();
 

@@ -39,8 +39,10 @@ public class PauseMenuUI : MonoBehaviour
 
     public void ChangeSceneWithOffset(int offset = 0)
     {
-        // Offset 1 loads the next scene in build order; an out-of-range index yields no path.
+        // Offset 1 loads the next scene in build order; an out-of-range index yields no path, and
+        // then the current scene stays.
         string scenePath = UnityEngine.SceneManagement.SceneUtility.GetScenePathByBuildIndex(UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex + offset);
+        if (string.IsNullOrEmpty(scenePath)) return;
 
         TransitionToScene(scenePath);
 

@@ -149,6 +149,8 @@ public class PirateShipEnemy : HealthBarController, ICanBeDamaged, IPointerOwner
     
     public void Damage(float damage)
     {
+        // Once dead it takes no more hits, so Die and OnDeath run once.
+        if (hp <= 0) return;
         hp -= damage;
         // hp is clamped at zero so the health bar never shows negative values.
         hp = Mathf.Max(hp, 0);

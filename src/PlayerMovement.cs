@@ -95,12 +95,13 @@ public class PlayerMovement : HealthBarController, ICanBeDamaged
 
     /// <summary>
     /// GetMouseButtonDown is true only on the press frame, so holding the button does not
-    /// auto-fire. The cooldown check is strict, and firing is blocked while timeScale is 0.
+    /// auto-fire. The cooldown check is strict, and firing is blocked while timeScale is 0 and once
+    /// the player is dead and the pointer gone.
     /// </summary>
     void Update()
     {
         // Check for left mouse button press
-        if (Input.GetMouseButtonDown(0) && Time.time - lastShootTime > shootCooldown && Time.timeScale > 0)
+        if (Input.GetMouseButtonDown(0) && Time.time - lastShootTime > shootCooldown && Time.timeScale > 0 && status != PlayerStatus.FUCKOFF)
         {
             Shoot();
             lastShootTime = Time.time;
@@ -147,12 +148,12 @@ public class PlayerMovement : HealthBarController, ICanBeDamaged
     }
 
     /// <summary>
-    /// Ignored while invulnerable. A hit that takes hp to 0 or below calls Die and skips the health
-    /// bar update and the hurt effect.
+    /// Ignored while invulnerable or dead. A hit that takes hp to 0 or below calls Die and skips
+    /// the health bar update and the hurt effect.
     /// </summary>
     public void Damage(float damage)
     {
-        if (!_canBeDamaged) return;
+        if (!_canBeDamaged || hp <= 0) return;
         
         hp -= damage;
         

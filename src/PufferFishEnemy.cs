@@ -25,6 +25,7 @@ public class PufferfishEnemy : HealthBarController, ICanBeDamaged, IEnemyAttack
     private Vector3 lastPosition;
     private float stationaryTime = 0f;
     private float damageMultiplier = 1f;
+    private bool playerNearby = false;
     [SerializeField] private AudioClip blowup;
 
     public float hp
@@ -64,7 +65,8 @@ public class PufferfishEnemy : HealthBarController, ICanBeDamaged, IEnemyAttack
         {
             if (!isExploding)
             {
-                rb.velocity = Vector3.left * moveSpeed;
+                // Stays put while the last check found the player within detectionRadius.
+                rb.velocity = playerNearby ? Vector3.zero : Vector3.left * moveSpeed;
                 
                 RaycastHit hit;
                 if (Physics.Raycast(transform.position, Vector3.left, out hit, collisionCheckDistance))
@@ -104,14 +106,15 @@ public class PufferfishEnemy : HealthBarController, ICanBeDamaged, IEnemyAttack
 		{
 			if (!isExploding)
 			{
+				playerNearby = false;
 				Collider[] nearbyObjects = Physics.OverlapSphere(transform.position, detectionRadius);
 				foreach (Collider obj in nearbyObjects)
 				{
 					if (obj.gameObject != gameObject && obj.CompareTag("Player"))
 					{
-						// Velocity is zeroed only between movement steps, and the movement loop
-						// sets it again on the next physics step.
-						rb.velocity = Vector3.zero;
+						// The movement loop reads this on each physics step and holds the fish
+						// still.
+						playerNearby = true;
 						break;
 					}
 				}

@@ -150,11 +150,11 @@ public class RaggedWhale : HealthBarController, ICanBeDamaged, IPointerOwner, IE
 
     bool IsTooCloseToOtherMarkers(Vector3 position)
     {
-        foreach (var marker in markers)
+        foreach (var target in markerTargets.Values)
         {
-            // Compared against the markers' current positions, not the targets just picked in the
-            // same pass.
-            if (Vector3.Distance(marker.transform.position, position) < minDistanceBetweenMarkers)
+            // Compared against the markers' targets, including those just picked in the same
+            // pass, since the markers head there.
+            if (Vector3.Distance(target, position) < minDistanceBetweenMarkers)
             {
                 return true;
             }
@@ -261,6 +261,8 @@ public class RaggedWhale : HealthBarController, ICanBeDamaged, IPointerOwner, IE
 
     public void Damage(float damage)
     {
+        // Once dead it takes no more hits, so Die and OnDeath run once.
+        if (hp <= 0) return;
         hp -= damage;
         hp = Mathf.Max(hp, 0f);
         UpdateHealthBar();

@@ -17,11 +17,10 @@ public class SpeedBoostBuff : BuffObject
 
     IEnumerator ApplySpeedBoost(PlayerMovement playerMovement)
     {
-        // The speed is captured when the boost starts and restored after duration, so overlapping
-        // boosts restore to the speed seen when each began.
-        float originalSpeed = playerMovement.moveSpeed;
+        // Each boost divides its own multiplier back out after duration, so overlapping boosts
+        // end on the base speed.
         playerMovement.moveSpeed *= speedMultiplier;
         yield return new WaitForSeconds(duration);
-        playerMovement.moveSpeed = originalSpeed;
+        playerMovement.moveSpeed /= speedMultiplier;
     }
 }

@@ -204,6 +204,8 @@ public class SteamshipEnemy : HealthBarController, ICanBeDamaged, IPointerOwner,
 
     public void Damage(float damage)
     {
+        // Once dead it takes no more hits, so Die and OnDeath run once.
+        if (hp <= 0) return;
         hp -= damage;
         // Clamped at zero so the health bar fill never goes negative.
         hp = Mathf.Max(hp, 0f);

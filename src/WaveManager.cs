@@ -133,9 +133,9 @@ public class WaveManager : MonoBehaviour
                 yield return null;
             }
 
-            // Boss every wavesPerBoss waves, e.g. waves 5, 10, 15 with the default of 5; a value
-            // of zero would divide by zero here.
-            if (currentWaveNumber % wavesPerBoss == 0)
+            // Boss every wavesPerBoss waves, e.g. waves 5, 10, 15 with the default of 5, when the
+            // base wave has a boss prefab; a value of zero would divide by zero here.
+            if (currentWaveNumber % wavesPerBoss == 0 && currentWave.bossPrefab != null)
             {
                 PlayBossMusic();
                 yield return StartCoroutine(SpawnBoss(currentWave));

@@ -76,6 +76,8 @@ public class EnemyTests : GameTest
         Run(0.05f);
         Assert.Equal(10f - jetski.damagePerHit, player.hp);
 
+        // A second hit in the frame it dies counts no second kill.
+        jetski.Damage(5);
         jetski.Damage(5);
         Assert.Equal(0, wm.GetEnemiesRemaining());
         Engine.Frame();
@@ -106,20 +108,27 @@ public class EnemyTests : GameTest
     }
 
     [Fact]
-    public void PufferfishDriftsLeftStopsAtTheArenaEdgeThenExplodesOnceAndItsWaveGoesOn()
+    public void PufferfishStopsNearThePlayerDriftsLeftToTheArenaEdgeThenExplodesOnceAndItsWaveGoesOn()
     {
         Arena(w => Only(w, "Pufferfish", 1, new Vector3(-6, 0, 8)));
         var puffer = Find<PufferfishEnemy>();
-        // Within its explosion radius, off its path.
-        player.transform.position = new Vector3(-8, 0, 6);
+        // Within its detection radius it stays put.
+        player.transform.position = new Vector3(-6, 0, 4);
+        Run(0.6f);
+        float stopped = puffer.transform.position.x;
+        Run(1f);
+        Assert.Equal(stopped, puffer.transform.position.x, 3);
+        // Out of it, it drifts on.
+        player.transform.position = new Vector3(-9, 0, 2);
         Run(2.5f);
         Assert.InRange(puffer.transform.position.x, -9.6f, -9.4f);
         Assert.Equal(0f, puffer.transform.position.y, 4);
         Assert.Equal(8f, puffer.transform.position.z, 3);
         Assert.NotEqual(Color.red, puffer.GetComponent<SpriteRenderer>().color);
 
-        Run(2.5f);
-        Assert.Equal(Color.red, puffer.GetComponent<SpriteRenderer>().color);
+        RunUntil(() => puffer.GetComponent<SpriteRenderer>().color.Equals(Color.red), 3f);
+        // Within its explosion radius.
+        player.transform.position = new Vector3(-8, 0, 6);
         // Damage that reaches it while exploding does not start a second explosion.
         puffer.Damage(5);
         RunUntil(() => puffer == null, 1.2f);

@@ -73,11 +73,13 @@ public class MenuTests : GameTest
         Engine.Frame();
         Assert.Equal(2, SceneManager.GetActiveScene().buildIndex);
 
+        // Past the last scene the current one stays as it is.
         Load("Arena");
         Find<PauseMenuUI>().ChangeSceneWithOffset(5);
         Engine.Frame();
         Assert.Equal(1, SceneManager.GetActiveScene().buildIndex);
-        Assert.Contains("couldn't be loaded", log.ToString());
+        Assert.NotNull(Find<PlayerMovement>());
+        Assert.DoesNotContain("Exception", log.ToString());
     }
 
     [Fact]

@@ -123,6 +123,20 @@ public class WaveTests : GameTest
     }
 
     [Fact]
+    public void EndlessBossWaveWithoutABossGoesOnToTheNextWave()
+    {
+        PlayerPrefs.SetString("GameMode", "Endless");
+        Arena(w =>
+        {
+            w.endlessModeBaseWave.enemies.Clear();
+            w.endlessModeBaseWave.bossPrefab = null;
+            w.wavesPerBoss = 1;
+        });
+        Run(wm.timeBetweenWaves + 0.1f);
+        Assert.Equal(2, wm.GetCurrentWave());
+    }
+
+    [Fact]
     public void BuffsSpawnBetweenTheirTimesNeverDuringABossAndGoAfterTenSeconds()
     {
         Arena(w =>
@@ -183,6 +197,16 @@ public class WaveTests : GameTest
         Run(4.7f);
         Assert.Equal(10f, player.moveSpeed);
         Run(0.3f);
+        Assert.Equal(5f, player.moveSpeed);
+
+        // Two boosts that overlap end back on the base speed.
+        GameObject boost = wm.buffObjectPrefabs[0].gameObject;
+        Object.Instantiate(boost, player.transform.position, Quaternion.identity);
+        Run(1f);
+        Object.Instantiate(boost, player.transform.position, Quaternion.identity);
+        Run(0.1f);
+        Assert.Equal(20f, player.moveSpeed);
+        Run(5f);
         Assert.Equal(5f, player.moveSpeed);
     }
 
