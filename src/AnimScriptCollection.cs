@@ -18,16 +18,16 @@ public class AnimScriptCollection : MonoBehaviour
     /// dumbShitHere, so a missing key throws KeyNotFoundException.
     /// </summary>
     public void PlaySound(string soundName) {
-        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).PlaySound(dumbShitHere.ToDictionary()[soundName] as AudioClip);
+        FindAnyObjectByType<MusicSoundSync>().PlaySound(dumbShitHere.ToDictionary()[soundName] as AudioClip);
     }
 
     /// <summary>
     /// Loop is set before the clip and Play so the clip starts already looping.
     /// </summary>
     public void LoopSound(string soundName) {
-        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).soundobject.loop = true;
-        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).soundobject.clip = (dumbShitHere.ToDictionary()[soundName] as AudioClip);
-        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).soundobject.Play();
+        FindAnyObjectByType<MusicSoundSync>().soundobject.loop = true;
+        FindAnyObjectByType<MusicSoundSync>().soundobject.clip = dumbShitHere.ToDictionary()[soundName] as AudioClip;
+        FindAnyObjectByType<MusicSoundSync>().soundobject.Play();
     }
 
     /// <summary>
@@ -35,60 +35,60 @@ public class AnimScriptCollection : MonoBehaviour
     /// new clip is set.
     /// </summary>
     public void StopLoopSound() {
-        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).soundobject.loop = false;
-        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).soundobject.clip = null;
-        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).soundobject.Stop();
+        FindAnyObjectByType<MusicSoundSync>().soundobject.loop = false;
+        FindAnyObjectByType<MusicSoundSync>().soundobject.clip = null;
+        FindAnyObjectByType<MusicSoundSync>().soundobject.Stop();
     }
 
     public void StopSound() {
-        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).StopSound();
+        FindAnyObjectByType<MusicSoundSync>().StopSound();
     }
     
     public void MuteSound() {
-        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).MuteSound(true);
+        FindAnyObjectByType<MusicSoundSync>().MuteSound(true);
     }
 
     public void UnMuteSound() {
-        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).MuteSound(false);
+        FindAnyObjectByType<MusicSoundSync>().MuteSound(false);
     }
 
     public void SetCanvasToCamera() {
-        (FindAnyObjectByType(typeof(TitleScreenUI)) as TitleScreenUI).SetCanvasToCamera();
+        FindAnyObjectByType<TitleScreenUI>().SetCanvasToCamera();
     }
 
     public void PlayMusic() {
-        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).PlayMusic();
+        FindAnyObjectByType<MusicSoundSync>().PlayMusic();
     }
     
     /// <summary>
     /// Only swaps the music clip; it does not start playback, so PlayMusic must follow.
     /// </summary>
     public void SetMusic(string musicName) {
-        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).musicobject.clip = (dumbShitHere.ToDictionary()[musicName] as AudioClip);
+        FindAnyObjectByType<MusicSoundSync>().musicobject.clip = dumbShitHere.ToDictionary()[musicName] as AudioClip;
     }
 
     public void LoopMusic(string musicName) {
-        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).musicobject.loop = true;
-        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).musicobject.clip = (dumbShitHere.ToDictionary()[musicName] as AudioClip);
-        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).musicobject.Play();
+        FindAnyObjectByType<MusicSoundSync>().musicobject.loop = true;
+        FindAnyObjectByType<MusicSoundSync>().musicobject.clip = dumbShitHere.ToDictionary()[musicName] as AudioClip;
+        FindAnyObjectByType<MusicSoundSync>().musicobject.Play();
     }
 
     public void StopLoopMusic() {
-        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).musicobject.loop = false;
-        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).musicobject.clip = null;
-        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).musicobject.Stop();
+        FindAnyObjectByType<MusicSoundSync>().musicobject.loop = false;
+        FindAnyObjectByType<MusicSoundSync>().musicobject.clip = null;
+        FindAnyObjectByType<MusicSoundSync>().musicobject.Stop();
     }
 
     public void MuteMusic() {
-        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).MuteMusic(true);
+        FindAnyObjectByType<MusicSoundSync>().MuteMusic(true);
     }
 
     public void UnMuteMusic() {
-        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).MuteMusic(false);
+        FindAnyObjectByType<MusicSoundSync>().MuteMusic(false);
     }
 
     public void StopMusic() {
-        (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync).StopMusic();
+        FindAnyObjectByType<MusicSoundSync>().StopMusic();
     }
 
     /// <summary>

@@ -30,7 +30,7 @@ public class MusicSoundSync : MonoBehaviour
      public void SetVolume(bool sound, float volume)
      {
          AudioSource audsor;
-         if (sound == true)
+         if (sound)
          {
              audsor = soundobject;
          }

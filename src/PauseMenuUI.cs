@@ -41,7 +41,7 @@ public class PauseMenuUI : MonoBehaviour
     {
         // Offset 1 loads the next scene in build order; an out-of-range index yields no path, and
         // then the current scene stays.
-        string scenePath = UnityEngine.SceneManagement.SceneUtility.GetScenePathByBuildIndex(UnityEngine.SceneManagement.SceneManager.GetActiveScene().buildIndex + offset);
+        string scenePath = SceneUtility.GetScenePathByBuildIndex(SceneManager.GetActiveScene().buildIndex + offset);
         if (string.IsNullOrEmpty(scenePath)) return;
 
         TransitionToScene(scenePath);
@@ -81,12 +81,12 @@ public class PauseMenuUI : MonoBehaviour
         if (music)
         {
             PlayerPrefs.SetFloat("mus_volume", MusicVolumeSlider.value);
-            (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync)?.SetVolume(false, MusicVolumeSlider.value);
+            FindAnyObjectByType<MusicSoundSync>()?.SetVolume(false, MusicVolumeSlider.value);
         }
         else
         {
             PlayerPrefs.SetFloat("sfx_volume", SoundVolumeSlider.value);
-            (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync)?.SetVolume(true, SoundVolumeSlider.value);
+            FindAnyObjectByType<MusicSoundSync>()?.SetVolume(true, SoundVolumeSlider.value);
         }
         PlayerPrefs.Save();
     }

@@ -88,7 +88,7 @@ public class RaggedWhale : HealthBarController, ICanBeDamaged, IPointerOwner, IE
             markerObject.transform.SetParent(parentTransform, true);
             markerObject.transform.localScale = new Vector3(0.011f, 0.034f, 0.023f);
             markerObject.transform.Rotate(445, 0, 0);
-            markerObject.GetComponent<SpriteRenderer>().color = new UnityEngine.Color(0f, 0f, 0f, 0.3f);
+            markerObject.GetComponent<SpriteRenderer>().color = new Color(0f, 0f, 0f, 0.3f);
 
             if (markerObject.TryGetComponent<PointerMovement>(out PointerMovement movementComponent))
             {

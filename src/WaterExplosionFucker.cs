@@ -14,7 +14,7 @@ public class WaterExplosionFucker : MonoBehaviour
 
         if (splash != null)
         {
-            (FindAnyObjectByType(typeof(MusicSoundSync)) as MusicSoundSync)?.PlaySound(splash);
+            FindAnyObjectByType<MusicSoundSync>()?.PlaySound(splash);
         }
         
         var boxCollider = GetComponent<BoxCollider>();

@@ -180,7 +180,7 @@ public class WaveManager : MonoBehaviour
         // floor at wave 15.
         generatedWave.timeBetweenSpawns = Mathf.Max(0.5f, endlessModeBaseWave.timeBetweenSpawns - 0.1f * currentWaveNumber);
         // Integer division, so one extra concurrent enemy every five waves.
-        generatedWave.maxEnemiesAtOnce = endlessModeBaseWave.maxEnemiesAtOnce + Mathf.FloorToInt(currentWaveNumber / 5);
+        generatedWave.maxEnemiesAtOnce = endlessModeBaseWave.maxEnemiesAtOnce + currentWaveNumber / 5;
 
         return generatedWave;
     }

@@ -36,7 +36,7 @@ namespace UnityEngine
 
         public static T FindObjectOfType<T>() where T : Object => (T)Engine.Find(typeof(T)).FirstOrDefault();
 
-        public static Object FindAnyObjectByType(Type type) => Engine.Find(type).FirstOrDefault();
+        public static T FindAnyObjectByType<T>() where T : Object => (T)Engine.Find(typeof(T)).FirstOrDefault();
 
         public static T[] FindObjectsOfType<T>() where T : Object => Engine.Find(typeof(T)).Cast<T>().ToArray();
 
