@@ -124,8 +124,7 @@ public class PirateShipEnemy : HealthBarController, ICanBeDamaged, IPointerOwner
                 bullet.EnableHitbox();
                 // Speed is set after Initialize; both happen before the bullet's first Update, so
                 // the new speed applies from the start.
-                Vector3 vectorRef = (targetPosition - cannon.position).normalized;
-                bullet.Initialize(vectorRef, targetPosition);
+                bullet.Initialize((targetPosition - cannon.position).normalized, targetPosition);
 
                 bullet.speed = bulletSpeed;
             }

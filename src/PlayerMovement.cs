@@ -267,9 +267,7 @@ public class PlayerMovement : HealthBarController, ICanBeDamaged
         
         // The reload coroutine runs on a fresh object so it keeps running if the player object is
         // disabled or destroyed.
-        var blank = new GameObject("fuck you").AddComponent<Blank>();
-        
-        blank.StartCoroutine(timer());
+        new GameObject("fuck you").AddComponent<Blank>().StartCoroutine(timer());
         
         Destroy(pointer.gameObject);
         GetComponent<Animator>().enabled = true;

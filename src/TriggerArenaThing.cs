@@ -30,8 +30,7 @@ public class TriggerArenaThing : MonoBehaviour
             other.transform.position = closestPoint;
             
             // Zeroing velocity keeps the object from sliding straight back out.
-            var otherRidigbody = other.GetComponent<Rigidbody>();
-            otherRidigbody.velocity = Vector3.zero;
+            other.GetComponent<Rigidbody>().velocity = Vector3.zero;
         }
     }
 

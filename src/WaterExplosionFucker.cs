@@ -17,9 +17,8 @@ public class WaterExplosionFucker : MonoBehaviour
             FindAnyObjectByType<MusicSoundSync>()?.PlaySound(splash);
         }
         
-        var boxCollider = GetComponent<BoxCollider>();
         // A trigger deals damage without physically pushing anything.
-        boxCollider.isTrigger = true;
+        GetComponent<BoxCollider>().isTrigger = true;
         Destroy(gameObject, lifetime);
     }
 
