@@ -95,7 +95,7 @@ public class AnimScriptCollection : MonoBehaviour
     /// The key names an entry in dumbShitHere whose value must be a GameObject or Component that
     /// carries an Animator.
     /// </summary>
-    public void StartAnimation(string animator) {
-        dumbShitHere.ToDictionary()[animator].GetComponent<Animator>().enabled = true;
+    public void StartAnimation(string animatorName) {
+        dumbShitHere.ToDictionary()[animatorName].GetComponent<Animator>().enabled = true;
     }
 }

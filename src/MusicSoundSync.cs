@@ -29,16 +29,16 @@ public class MusicSoundSync : MonoBehaviour
      }
      public void SetVolume(bool sound, float volume)
      {
-         AudioSource audsor;
+         AudioSource source;
          if (sound)
          {
-             audsor = soundobject;
+             source = soundobject;
          }
          else
          {
-            audsor = musicobject;
+            source = musicobject;
          }
-         audsor.volume = volume;
+         source.volume = volume;
      }
     public void PlaySound(AudioClip clip)
     {
@@ -52,9 +52,9 @@ public class MusicSoundSync : MonoBehaviour
         soundobject.Stop();
         soundobject.PlayOneShot(sfx_test);
     }
-    public void MuteSound(bool yeah)
+    public void MuteSound(bool mute)
     {
-        soundobject.mute = yeah;
+        soundobject.mute = mute;
     }
     public void StopSound()
     {
@@ -78,9 +78,9 @@ public class MusicSoundSync : MonoBehaviour
         musicobject.clip = music;
         musicobject.Play();
     }
-    public void MuteMusic(bool yeah)
+    public void MuteMusic(bool mute)
     {
-        musicobject.mute = yeah;
+        musicobject.mute = mute;
     }
     public void StopMusic()
     {

@@ -120,10 +120,10 @@ public class PlayerMovement : HealthBarController, ICanBeDamaged
         bulletInstance.transform.SetParent(parentTransform, true); // `true` to keep the world position
 
         // Pass the direction to the bullet's Initialize method
-        var bulletInstanceSCRIPT = bulletInstance.GetComponent<Bullet>();
-        bulletInstanceSCRIPT.EnableHitbox();
-        bulletInstanceSCRIPT.damage = damage;
-        bulletInstanceSCRIPT.Initialize(direction, pointer.transform.position);
+        var bullet = bulletInstance.GetComponent<Bullet>();
+        bullet.EnableHitbox();
+        bullet.damage = damage;
+        bullet.Initialize(direction, pointer.transform.position);
     }
 
     /// <summary>
@@ -267,13 +267,13 @@ public class PlayerMovement : HealthBarController, ICanBeDamaged
         
         // The reload coroutine runs on a fresh object so it keeps running if the player object is
         // disabled or destroyed.
-        new GameObject("fuck you").AddComponent<Blank>().StartCoroutine(timer());
+        new GameObject("fuck you").AddComponent<Blank>().StartCoroutine(ReloadSceneAfterDelay());
         
         Destroy(pointer.gameObject);
         GetComponent<Animator>().enabled = true;
     }
 
-    private IEnumerator timer()
+    private IEnumerator ReloadSceneAfterDelay()
     {
         // WaitForSeconds uses scaled time, so the reload also waits while timeScale is 0.
         yield return new WaitForSeconds(2);

@@ -34,10 +34,10 @@ public class ProfileSettingsManager : MonoBehaviour
         {
             // Only public instance fields are searched, as effects hold their parameters. T must
             // match the parameter's value type, for example float for a float parameter.
-            var propertyInfo = effect.GetType().GetField(propertyName, BindingFlags.Public | BindingFlags.Instance);
-            if (propertyInfo != null)
+            var fieldInfo = effect.GetType().GetField(propertyName, BindingFlags.Public | BindingFlags.Instance);
+            if (fieldInfo != null)
             {
-                var parameter = propertyInfo.GetValue(effect) as VolumeParameter<T>;
+                var parameter = fieldInfo.GetValue(effect) as VolumeParameter<T>;
                 if (parameter != null)
                 {
                     // Setting overrideState makes the value take effect instead of the default.
@@ -67,10 +67,10 @@ public class ProfileSettingsManager : MonoBehaviour
     {
         if (effects.TryGetValue(effectName, out var effect))
         {
-            var propertyInfo = effect.GetType().GetField(propertyName, BindingFlags.Public | BindingFlags.Instance);
-            if (propertyInfo != null)
+            var fieldInfo = effect.GetType().GetField(propertyName, BindingFlags.Public | BindingFlags.Instance);
+            if (fieldInfo != null)
             {
-                var parameter = propertyInfo.GetValue(effect) as VolumeParameter<T>;
+                var parameter = fieldInfo.GetValue(effect) as VolumeParameter<T>;
                 if (parameter != null)
                 {
                     return parameter.value;
